@@ -1,0 +1,12 @@
+using Weltadex;
+
+namespace Logo
+{
+    enum ScenePhase
+    {
+        MovingLogo,
+        PlayingSound,
+        FadeToBlack,
+        Done
+    }
+}
