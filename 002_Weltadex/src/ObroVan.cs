@@ -212,7 +212,7 @@ namespace Weltadex
             fSortDepth = 0.5f;
             int nOpaqueness = 255;
             // An opaque white tint leaves the texture colours unchanged when drawn.
-            AlphaTint = new Color(255, 255, 255,
+            AlphaTint = new Color((byte)255, (byte)255, (byte)255,
                                 (byte)MathHelper.Clamp(nOpaqueness, 0, 255));
             Effects = SpriteEffects.None;
         }

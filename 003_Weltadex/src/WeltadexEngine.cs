@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -70,7 +69,7 @@ namespace Weltadex
         protected override void Initialize()
         {
             string sCurDir = System.IO.Directory.GetCurrentDirectory();    
-            WeltadexGlobals.audio = new AudioEngine("content\\audio\\weltadex.xgs");
+            WeltadexGlobals.audio = new AudioEngine("Content\\Audio\\weltadex.xgs");
             AudioCategory Music = WeltadexGlobals.audio.GetCategory("Music");
             AudioCategory SoundFX = WeltadexGlobals.audio.GetCategory("Default");
             MediaPlayer.Volume = WeltadexGlobals.fMusicVolume;
@@ -84,7 +83,7 @@ namespace Weltadex
 
             InitGraphicsMode(WeltadexGlobals.nScreenWidth, WeltadexGlobals.nScreenHeight, WeltadexGlobals.bFullscreen);            
 
-            IsFixedTimeStep = false;
+            IsFixedTimeStep = true;
             IsMouseVisible = false;                
             Window.Title = "Example Studio - " + WeltadexGlobals.sGameName;
 
@@ -147,10 +146,10 @@ namespace Weltadex
                     WeltadexMessage mail = WeltadexPostOffice.MailBoxes[nEngineMailbox].Messages[i];
                     switch (mail.nMsgType)
                     {
-                        case (int)FunctionType.Action:
+                        case (int)MessageType.Command:
                             switch (mail.nFuncType)
                             {
-                                case (int)ActionType.ChangeArea:
+                                case (int)CommandFunc.PlayArea:
                                     int nPlayArea = GetPlayAreaIndex(mail.sParamA);
                                     UnloadUnusedAreas(nPlayArea);
                                     ((WeltadexPlayArea)WeltadexGlobals.PlayAreas[nPlayArea]).Load(this);
@@ -193,7 +192,7 @@ namespace Weltadex
             if (IsActive == false)
                 return;
             GraphicsDevice.Clear(Color.Black);
-            WeltadexGlobals.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None);            
+            WeltadexGlobals.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);            
             ((WeltadexPlayArea)WeltadexGlobals.PlayAreas[WeltadexGlobals.nPlayIndex]).Draw(gameTime);
             WeltadexGlobals.spriteBatch.End();
             base.Draw(gameTime);

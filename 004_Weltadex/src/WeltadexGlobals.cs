@@ -170,8 +170,8 @@ namespace Weltadex
 				
 		}
 
-		public static void SendMail(string sTo, string sFrom, int nMsgType, int nFunc, string sA, string sB, int nA, int nB, 
-            float fA, float fB)
+		public static void SendMail(string sTo, string sFrom, int nMsgType, int nFunc, string sA, string sB = null, int nA = 0, int nB = 0, 
+            float fA = 0, float fB = 0)
 		{
 			WeltadexMessage temp = new WeltadexMessage();
 
