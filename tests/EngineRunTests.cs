@@ -9,11 +9,13 @@ using Xunit;
 namespace Weltadex.Tests
 {
     /// <summary>
-    /// Runs the real WeltadexEngine once, under Xvfb: through the logo, out of focus and back, into
+    /// Runs the real WeltadexEngine once, under Xvfb: through the logo (read back from the frame), out of focus and back, into
     /// and out of the music zone, then closes the window, the window system's part played by SDL events.
     /// </summary>
     public class EngineRun
     {
+        public Color logoPixel;
+        public Color reflectionPixel;
         public string sAreaAfterLogo;
         public bool bLogoUnloaded;
         public string sWindowTitle;
@@ -66,6 +68,23 @@ namespace Weltadex.Tests
         public ScriptedEngine(EngineRun run)
         {
             this.run = run;
+        }
+
+        /// <summary>
+        /// Reads the frame back once the reflection has risen to meet the logo, before the fade.
+        /// </summary>
+        protected override void Draw(GameTime gameTime)
+        {
+            base.Draw(gameTime);
+            if (nPhase == 1 && WeltadexGlobals.nPlayIndex == 0 && run.logoPixel == Color.Transparent
+                && Scene.Sprite("CompanyLogo", "logo").data.instances[1].position.Y == 305)
+            {
+                Color[] pixel = new Color[1];
+                GraphicsDevice.GetBackBufferData(new Rectangle(400, 260, 1, 1), pixel, 0, 1);
+                run.logoPixel = pixel[0];
+                GraphicsDevice.GetBackBufferData(new Rectangle(400, 345, 1, 1), pixel, 0, 1);
+                run.reflectionPixel = pixel[0];
+            }
         }
 
         protected override void Update(GameTime gameTime)
@@ -141,6 +160,13 @@ namespace Weltadex.Tests
             Assert.Equal(new Point(800, 600), run.backBuffer);
             Assert.Equal("splash", run.sAreaAfterLogo);
             Assert.True(run.bLogoUnloaded);
+        }
+
+        [Fact]
+        public void TheLogoReflectionShowsFaintlyByItsAlphaOnceTheyMeet()
+        {
+            Assert.InRange(run.logoPixel.R, 200, 255);
+            Assert.InRange(run.reflectionPixel.R, run.logoPixel.R * 36 / 255, run.logoPixel.R * 41 / 255);
         }
 
         [Fact]

@@ -192,7 +192,7 @@ namespace Weltadex
             if (IsActive == false)
                 return;
             GraphicsDevice.Clear(Color.Black);
-            WeltadexGlobals.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);            
+            WeltadexGlobals.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);            
             ((WeltadexPlayArea)WeltadexGlobals.PlayAreas[WeltadexGlobals.nPlayIndex]).Draw(gameTime);
             WeltadexGlobals.spriteBatch.End();
             base.Draw(gameTime);
