@@ -10,7 +10,8 @@ namespace Weltadex.Tests
 {
     /// <summary>
     /// Runs the real WeltadexEngine once, under Xvfb: through the logo (read back from the frame), out of focus and back, into
-    /// and out of the music zone, then closes the window, the window system's part played by SDL events.
+    /// the music zone, to an unknown area, out of the zone and between two areas of one zone, then closes the window, the
+    /// window system's part played by SDL events.
     /// </summary>
     public class EngineRun
     {
@@ -27,6 +28,9 @@ namespace Weltadex.Tests
         public MediaState stateInZone;
         public bool bRepeating;
         public MediaState stateOutOfZone;
+        public string sAreaAfterUnknownArea;
+        public MediaState stateInSameZone;
+        public bool bSongDisposed;
         public bool bClosedByWindow;
 
         public EngineRun()
@@ -131,14 +135,32 @@ namespace Weltadex.Tests
                 case 4:
                     run.stateInZone = MediaPlayer.State;
                     run.bRepeating = MediaPlayer.IsRepeating;
-                    WeltadexPostOffice.SendMail("weltadex", "test", 1, 1, "splash");
+                    WeltadexPostOffice.SendMail("weltadex", "test", 1, 1, "nowhere");
                     nPhase = 5;
                     break;
                 case 5:
+                    if (((WeltadexPlayArea)WeltadexGlobals.PlayAreas[WeltadexGlobals.nPlayIndex]).bAreaLoaded)
+                        run.sAreaAfterUnknownArea = ((WeltadexPlayArea)WeltadexGlobals.PlayAreas[WeltadexGlobals.nPlayIndex]).sID;
+                    WeltadexPostOffice.SendMail("weltadex", "test", 1, 1, "splash");
+                    nPhase = 6;
+                    break;
+                case 6:
+                    // From here on the zone holds splash too, so magic8 to splash stays in one zone.
                     run.stateOutOfZone = MediaPlayer.State;
+                    WeltadexGlobals.AudioZones[0].sAreas.Add("splash");
+                    WeltadexPostOffice.SendMail("weltadex", "test", 1, 1, "magic8");
+                    nPhase = 7;
+                    break;
+                case 7:
+                    WeltadexPostOffice.SendMail("weltadex", "test", 1, 1, "splash");
+                    nPhase = 8;
+                    break;
+                case 8:
+                    run.stateInSameZone = MediaPlayer.State;
+                    run.bSongDisposed = WeltadexGlobals.currSoundtrack.IsDisposed;
                     run.bClosedByWindow = true;
                     Push(0x100, 0);
-                    nPhase = 6;
+                    nPhase = 9;
                     break;
             }
         }
@@ -160,6 +182,7 @@ namespace Weltadex.Tests
             Assert.Equal(new Point(800, 600), run.backBuffer);
             Assert.Equal("splash", run.sAreaAfterLogo);
             Assert.True(run.bLogoUnloaded);
+            Assert.Equal("magic8", run.sAreaAfterUnknownArea);
         }
 
         [Fact]
@@ -184,6 +207,8 @@ namespace Weltadex.Tests
             Assert.Equal(MediaState.Playing, run.stateInZone);
             Assert.True(run.bRepeating);
             Assert.Equal(MediaState.Stopped, run.stateOutOfZone);
+            Assert.Equal(MediaState.Playing, run.stateInSameZone);
+            Assert.False(run.bSongDisposed);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -20,15 +21,15 @@ namespace Weltadex.Tests
             int nMixed = WeltadexPostOffice.RegisterMailbox("Mixed");
             WeltadexPostOffice.SendMail("Carriage", "Controls", 1, 0, "shake");
             WeltadexPostOffice.SendMail("carriage", "carriage", 1, 0, "move", null, 7);
-            WeltadexPostOffice.SendMail("Mixed", "controls", 1, 0, "lost");
+            WeltadexPostOffice.SendMail("Mixed", "controls", 1, 0, "found");
             WeltadexPostOffice.SendMail("nobody", "controls", 1, 0, "lost");
 
             var messages = WeltadexPostOffice.MailBoxes[nBox].Messages;
             Assert.Equal(new[] { "shake", "move" }, messages.Select(m => m.sParamA));
             Assert.Equal(("controls", (string)null, 0), (messages[0].sFrom, messages[0].sParamB, messages[0].nParamA));
             Assert.Equal(7, messages[1].nParamA);
-            Assert.Empty(WeltadexPostOffice.MailBoxes[nMixed].Messages);
-            Assert.Equal(-1, WeltadexPostOffice.GetBoxNumber("Mixed"));
+            Assert.Equal("found", Assert.Single(WeltadexPostOffice.MailBoxes[nMixed].Messages).sParamA);
+            Assert.Equal(nMixed, WeltadexPostOffice.GetBoxNumber("MIXED"));
             Assert.Empty(WeltadexPostOffice.GlobalMailBox.Messages);
 
             WeltadexPostOffice.EmptyMailbox(nBox);
@@ -62,6 +63,7 @@ namespace Weltadex.Tests
             sprite.AddTexture("sheet", nOffsetX, nOffsetY);
             sprite.AddSequence(new SpriteSequence { sID = "up", nStartFrame = 5, nEndFrame = 2, nAnimDirection = 1, nFramesPerSec = 10 });
             sprite.AddSequence(new SpriteSequence { sID = "down", nStartFrame = 2, nEndFrame = 5, nAnimDirection = 2, nFramesPerSec = 5 });
+            sprite.AddSequence("side", 1, 1, 4, 3, 0, 0);
             sprite.AddInstance("one", 0, 0, 0, 0);
             sprite.Initialize();
             return sprite;
@@ -91,6 +93,10 @@ namespace Weltadex.Tests
 
             data.SetAnimaSeqTo("up", 0);
             Assert.Equal((2, 1, 2, 5), (instance.nFrame, instance.nAnimDirection, instance.nSeqStartFrame, instance.nSeqEndFrame));
+
+            data.SetAnimaSeqTo("side", 0);
+            Assert.Equal((1, 1, 1, 4, 0.1f), (instance.nFrame, instance.nAnimDirection, instance.nSeqStartFrame,
+                instance.nSeqEndFrame, instance.fTimePerFrame));
 
             Assert.Throws<ArgumentOutOfRangeException>(() => data.SetAnimaSeqTo("Up", 0));
         }
@@ -168,12 +174,15 @@ namespace Weltadex.Tests
         <animastyle>pingpong</animastyle><delay>9</delay><fps>15</fps></sequence>
       <sound><soundid>Ding</soundid><frame>2</frame></sound>
       <instance><instanceid>First</instanceid><startseq>Spin</startseq><value>5</value><health>70</health>
-        <angle>90</angle><x>10</x><y>20</y></instance>
+        <angle>90</angle><x>10</x><y>20</y><depth>0.5</depth></instance>
     </sprite></layer></playarea>
 </game>");
             Scene.Reset();
             WeltadexGlobals.sManaFile = sFile;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             WeltadexGameLoader.LoadGame();
+            CultureInfo.CurrentCulture = culture;
             File.Delete(sFile);
 
             Assert.Equal((2, 7, "Mixed Case", "http://example.test", "s", "h", "today"), (WeltadexGlobals.nManaMajorVersion,
@@ -194,8 +203,8 @@ namespace Weltadex.Tests
             Assert.Equal(("ding", 2), (tile.data.sounds[0].sID, tile.data.sounds[0].nFrame));
 
             SpriteInstance first = tile.data.instances[0];
-            Assert.Equal(("first", 5, 70, MathHelper.PiOver2, new Vector2(10, 20), 3, 1), (first.sID, first.nValue,
-                first.nHealth, first.fRadians, first.position, first.nFrame, first.nSequence));
+            Assert.Equal(("first", 5, 70, MathHelper.PiOver2, new Vector2(10, 20), 0.5f, 3, 1), (first.sID, first.nValue,
+                first.nHealth, first.fRadians, first.position, first.fSortDepth, first.nFrame, first.nSequence));
         }
     }
 }

@@ -519,7 +519,7 @@ namespace Weltadex
             // A frame rate of 0 means the sequence inherits the sprite's global rate.
             if (nFramesPerSec == 0) nFramesPerSec = data.nFramesPerSec;
 
-            SpriteSequence newSequence = new SpriteSequence(sName, nStyle, nStartFrame, nEndFrame, nFirst, nFramesPerSec);
+            SpriteSequence newSequence = new SpriteSequence(sName, nStyle, 0, nStartFrame, nEndFrame, nFramesPerSec);
 
             data.sequences.Add(newSequence);
         }

@@ -151,6 +151,8 @@ namespace Weltadex
                             {
                                 case (int)CommandFunc.PlayArea:
                                     int nPlayArea = GetPlayAreaIndex(mail.sParamA);
+                                    if (nPlayArea == -1)
+                                        break;
                                     UnloadUnusedAreas(nPlayArea);
                                     ((WeltadexPlayArea)WeltadexGlobals.PlayAreas[nPlayArea]).Load(this);
                                     WeltadexGlobals.nPlayIndex = nPlayArea;

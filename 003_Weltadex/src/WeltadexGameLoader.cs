@@ -609,7 +609,7 @@ namespace Weltadex
                                 Inst.fRadians = MathHelper.ToRadians(Convert.ToInt32(sCurrentText));
                                 break;
                             case "depth":
-                                Inst.fSortDepth = (float)Convert.ToDouble(sCurrentText);
+                                Inst.fSortDepth = (float)Convert.ToDouble(sCurrentText, System.Globalization.CultureInfo.InvariantCulture);
                                 break;
                             
                         }

@@ -138,6 +138,12 @@ namespace Weltadex
         {
             for (int i = 0; i < Layers.Count; ++i)
                 Layers[i].Unload();
+            //The zone's song goes with this area's content; the next area in the zone loads it again
+            if ((WeltadexGlobals.currAudioZone != null) && (WeltadexGlobals.currAudioZone.sAreas.Contains(sID)))
+            {
+                MediaPlayer.Stop();
+                WeltadexGlobals.currAudioZone = null;
+            }
             Content.Unload();
             bAreaLoaded = false;
         }

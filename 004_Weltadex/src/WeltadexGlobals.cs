@@ -3,9 +3,8 @@
  * messages in named mailboxes, and a static store of global settings. A part registers a mailbox,
  * keeps the returned index, and later reads or clears that box. Any part can call SendMail with a
  * recipient name. "global" goes to the single GlobalMailBox, and other names go to the first
- * registered box whose sID matches. A message for an unknown name is dropped silently. SendMail
- * and GetBoxNumber lowercase the name they search for, but RegisterMailbox stores names as given,
- * so only lowercase box names are ever matched.
+ * registered box whose sID matches. A message for an unknown name is dropped silently. Names are
+ * lowercased wherever they are stored or searched for, so "Logo" and "logo" name the same box.
  */
 using System;
 using System.Collections.Generic;
@@ -122,7 +121,7 @@ namespace Weltadex
 		/// </summary>
 		public static int RegisterMailbox(string sName)
 		{
-		    WeltadexMailBox box = new WeltadexMailBox(sName);
+		    WeltadexMailBox box = new WeltadexMailBox(sName.ToLower());
 		    MailBoxes.Add(box);
 
 		    // The returned index stays valid only until an earlier box is removed. For example, if
@@ -145,12 +144,12 @@ namespace Weltadex
 		}
 
 		/// <summary>
-		/// Compares against sFrom exactly. SendMail stores sFrom lowercased, so a sender name with
-		/// capitals matches nothing.
+		/// Compares against sFrom, which SendMail stores lowercased, so the sender is lowercased too.
 		/// </summary>
 		public static void RemoveGlobalMessages(string sSender)
 		{
 			List<int> Indexes = new List<int>();
+			sSender = sSender.ToLower();
 
 			for (int i = 0; i < GlobalMailBox.Messages.Count; i++)
 			{
@@ -219,8 +218,9 @@ namespace Weltadex
 
 		public static void RemoveMailbox(string sName)
 		{
-			// Drops the departing part's pending global messages first. The name is compared
-			// without lowercasing both here and in the box search.
+			// Drops the departing part's pending global messages first. The name is lowercased
+			// for the box search, as the boxes are stored.
+			sName = sName.ToLower();
 			RemoveGlobalMessages(sName);
 
 			int nIndex = -1;
