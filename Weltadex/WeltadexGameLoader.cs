@@ -503,10 +503,10 @@ namespace Weltadex
                                 switch (sCurrentText)
                                 {
                                     case "forward":
-                                        Seq.nAnimDirection = 1;
+                                        Seq.nAnimDirection = (int)AnimaDirection.forword;
                                         break;
                                     case "reverse":
-                                        Seq.nAnimDirection = 2;
+                                        Seq.nAnimDirection = (int)AnimaDirection.reverse;
                                         break;
                                 }
                                 break;
@@ -514,22 +514,22 @@ namespace Weltadex
                                 switch (sCurrentText)
                                 {
                                     case "group":
-                                        Seq.nAnimationStyle = 0;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.group;
                                         break;
                                     case "repeat":
-                                        Seq.nAnimationStyle = 1;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.repeat;
                                         break;
                                     case "pingpong":
-                                        Seq.nAnimationStyle = 2;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.pingpong;
                                         break;
                                     case "playonce":
-                                        Seq.nAnimationStyle = 3;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.playonce;
                                         break;
                                     case "timed_repeat":
-                                        Seq.nAnimationStyle = 4;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.timed_repeat;
                                         break;
                                     case "timed_pinpong":
-                                        Seq.nAnimationStyle = 5;
+                                        Seq.nAnimationStyle = (int)AnimaStyles.timed_pingpong;
                                         break;
                                 }
                                 break;

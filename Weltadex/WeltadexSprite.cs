@@ -128,9 +128,9 @@ namespace Weltadex
 
             // A styled sequence with no direction becomes forward, e.g. the default sequence is
             // built with direction 0 and ends up as 1.
-            if ((nAnimationStyle != 0) && (nAnimDirection == 0))
+            if ((nAnimationStyle != 0) && (nAnimDirection == (int)AnimaDirection.none))
             {
-                nAnimDirection = 1;
+                nAnimDirection = (int)AnimaDirection.forword;
             }
         }
 
@@ -202,7 +202,7 @@ namespace Weltadex
             bVisible = true;
             sSequence = "default";
             nSequence = 0;
-            nAnimDirection = 1;
+            nAnimDirection = (int)AnimaDirection.forword;
             nFrame = 0;
             fTotalElapsedTime = 0.0f;
             nTextureIndex = 0;
@@ -269,7 +269,7 @@ namespace Weltadex
             if (fTotalElapsedTime > fTimePerFrame)
             {
                 bAnimated = true;
-                if (nAnimDirection == 1)
+                if (nAnimDirection == (int)AnimaDirection.forword)
                 {
                     nFrame += 1;
                     if (nFrame > nSeqEndFrame) nFrame -= 1;
@@ -361,7 +361,7 @@ namespace Weltadex
             instances[nInstanceIndex].nSeqStartFrame = sequences[nSeqSearched].nStartFrame;
             instances[nInstanceIndex].nSeqEndFrame = sequences[nSeqSearched].nEndFrame;
 
-            if (sequences[nSeqSearched].nAnimDirection == 2)
+            if (sequences[nSeqSearched].nAnimDirection == (int)AnimaDirection.reverse)
             {
                 instances[nInstanceIndex].nFrame = sequences[nSeqSearched].nEndFrame;
             }
@@ -507,8 +507,8 @@ namespace Weltadex
         /// </summary>
         void AddDefaultSequence()
         {
-            SpriteSequence newSequence = new SpriteSequence("default", 1,
-                    0, data.nFrames - 1, 0, data.nFramesPerSec);
+            SpriteSequence newSequence = new SpriteSequence("default", (int)AnimaStyles.repeat,
+                    (int)AnimaDirection.none, data.nFrames - 1, 0, data.nFramesPerSec);
 
             data.sequences.Insert(0, newSequence);
         }
@@ -519,7 +519,7 @@ namespace Weltadex
             // A frame rate of 0 means the sequence inherits the sprite's global rate.
             if (nFramesPerSec == 0) nFramesPerSec = data.nFramesPerSec;
 
-            SpriteSequence newSequence = new SpriteSequence(sName, nStyle, 0, nStartFrame, nEndFrame, nFramesPerSec);
+            SpriteSequence newSequence = new SpriteSequence(sName, nStyle, (int)AnimaDirection.none, nStartFrame, nEndFrame, nFramesPerSec);
 
             data.sequences.Add(newSequence);
         }

@@ -84,7 +84,7 @@ namespace Carriage
                 {
                     if (bShook)
                     {
-                        Weltadex.WeltadexPostOffice.SendMail("eightball", data.sID, 1, 0, "rollover");
+                        Weltadex.WeltadexPostOffice.SendMail("eightball", data.sID, (int)Weltadex.MessageType.Command, 0, "rollover");
                         bShook = false;
                     }
                 }
@@ -183,7 +183,7 @@ namespace Carriage
                 data.fTimePerFrame;
             }
             int nDeltaX = (int)data.instances[0].position.X - nStartingX;
-            Weltadex.WeltadexPostOffice.SendMail("eightball", data.sID, 1, 0, "move", null, nDeltaX);
+            Weltadex.WeltadexPostOffice.SendMail("eightball", data.sID, (int)Weltadex.MessageType.Command, 0, "move", null, nDeltaX);
 
 
         }

@@ -277,7 +277,7 @@ namespace Controls
 
                     if (data.instances[nIndex].nFrame == data.instances[nIndex].nSeqStartFrame + 1)
                     {
-                        WeltadexPostOffice.SendMail("eightball", data.sID, 1, 0, "appear", null);
+                        WeltadexPostOffice.SendMail("eightball", data.sID, (int)MessageType.Command, 0, "appear", null);
                     }
 
                     if (data.instances[nIndex].nFrame == data.instances[nIndex].nSeqEndFrame)
@@ -285,7 +285,7 @@ namespace Controls
                         data.SetAnimaSeqTo("reset_done", nIndex);
                         nResetPhase = (int)ResetMode.locked;
                         nInquirePhase = (int)InquireMode.none;
-                        WeltadexPostOffice.SendMail("phrases", data.sID, 1, 0, "disappear", null);
+                        WeltadexPostOffice.SendMail("phrases", data.sID, (int)MessageType.Command, 0, "disappear", null);
                     }
                     break;
             }
@@ -325,7 +325,7 @@ namespace Controls
                         data.SetAnimaSeqTo("inquire_inquiring", nIndex);
                         nInquirePhase = (int)InquireMode.inquiring;
 
-                        WeltadexPostOffice.SendMail("carriage", data.sID, 1, 0, "shake", null);
+                        WeltadexPostOffice.SendMail("carriage", data.sID, (int)MessageType.Command, 0, "shake", null);
                     }
 
                     break;

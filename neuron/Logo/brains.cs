@@ -21,10 +21,10 @@ namespace Logo
             }
             switch (nScenePhase)
             {
-                case 0:
+                case (int)ScenePhase.MovingLogo:
                     if (MoveLogo(ref data))
                     {
-                        nScenePhase = 1;
+                        nScenePhase = (int)ScenePhase.PlayingSound;
                         for (Int32 n = 0; n < data.sounds.Count; n++)
                         {
                             if (data.sounds[n].sID == "logo")
@@ -35,17 +35,17 @@ namespace Logo
                         }
                     }
                     break;
-                case 1:
+                case (int)ScenePhase.PlayingSound:
                     if (!BiLineCue.IsPlaying)
                     {
-                        nScenePhase = 2;
+                        nScenePhase = (int)ScenePhase.FadeToBlack;
                     }
                     break;
-                case 2:
+                case (int)ScenePhase.FadeToBlack:
                     if (FadingLogo(ref data))
                     {
-                        nScenePhase = 3;
-                        Weltadex.WeltadexPostOffice.SendMail("weltadex", data.sID, 1, 1, "splash");
+                        nScenePhase = (int)ScenePhase.Done;
+                        Weltadex.WeltadexPostOffice.SendMail("weltadex", data.sID, (int)Weltadex.MessageType.Command, (int)Weltadex.CommandFunc.PlayArea, "splash");
                     }
                     break;
             }

@@ -40,7 +40,7 @@ namespace Phrases
                 }
                 data.instances[0].SetAlphaTint((byte)0, (byte)0, (byte)0, (byte)255);
                 bFirstTime = false;
-                nPhrasePhase = 0;
+                nPhrasePhase = (int)PhrasePhase.invisible;
                 nFadeStep = 4;
                 fScaleStep = 0.009f;
                 fPulseMax = 1.1f;
@@ -72,7 +72,7 @@ namespace Phrases
                         data.instances[0].SetAlphaTint(nDarkness, 
                             nDarkness, nDarkness, (byte)255);
                         data.instances[0].bVisible = true;
-                        nPhrasePhase = 1;
+                        nPhrasePhase = (int)PhrasePhase.appearing;
                         revealSound.PlayCue("reveal");
                     }
                     if (msg.sParamA == "disappear")
@@ -84,7 +84,7 @@ namespace Phrases
 
                 switch (nPhrasePhase)
                 {
-                    case 1:
+                    case (int)PhrasePhase.appearing:
                         ScaleUp(ref data);
                         if (FadeBallOn(ref data))
                         {
@@ -94,13 +94,13 @@ namespace Phrases
                             bHorzExpanding = true;
                             fVertPulseScale = 1.0f;
                             bVertExpanding = false;
-                            nPhrasePhase = 2;
-                            Weltadex.WeltadexPostOffice.SendMail("controls", data.sID, 1, 0, "unlock_reset");
+                            nPhrasePhase = (int)PhrasePhase.visible;
+                            Weltadex.WeltadexPostOffice.SendMail("controls", data.sID, (int)Weltadex.MessageType.Command, 0, "unlock_reset");
 
                         }
                         break;
 
-                    case 2:
+                    case (int)PhrasePhase.visible:
                         PulseHorz(ref data);
                         PulseVert(ref data);
                         break;

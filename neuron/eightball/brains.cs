@@ -19,7 +19,7 @@ namespace eightball
         {
             if (bFirstTime)
             {
-                nBallPhase = 0;
+                nBallPhase = (int)BallPhase.none;
                 nStartingX = (int)data.instances[0].position.X;
                 nMailbox = Weltadex.WeltadexPostOffice.RegisterMailbox(data.sID);
                 for (int m = 0; m < data.sounds.Count; m++)
@@ -47,16 +47,16 @@ namespace eightball
                 switch (msg.sParamA)
                 {
                     case "move":
-                        nBallPhase = 1;
+                        nBallPhase = (int)BallPhase.shaking;
                         data.instances[0].position.X = nStartingX + msg.nParamA;
                         break;
                     case "rollover":
-                        nBallPhase = 2;
+                        nBallPhase = (int)BallPhase.rollOver;
                         data.SetAnimaSeqTo("answer_anima", 0);
                         ballRollSound.PlayCue("ball_stops");
                         break;
                     case "appear":
-                        nBallPhase = 3;
+                        nBallPhase = (int)BallPhase.rollBack;
                         data.SetAnimaSeqTo("reset_anima", 0);
                         data.instances[0].bVisible = true;
                         break;
@@ -66,22 +66,22 @@ namespace eightball
 
             switch (nBallPhase)
             {
-                case 0:
+                case (int)BallPhase.none:
                     break;
-                case 1:
+                case (int)BallPhase.shaking:
                     break;
-                case 2:
+                case (int)BallPhase.rollOver:
                     nLastFrame = data.instances[0].nFrame;
                     data.instances[0].Animate((float)data.gameTime.ElapsedGameTime.TotalSeconds);
                     if (nLastFrame == data.instances[0].nFrame && nLastFrame == 8)
                     {
-                        nBallPhase = 0;
+                        nBallPhase = (int)BallPhase.none;
                         data.instances[0].bVisible = false;
                         data.SetAnimaSeqTo("default", 0);
-                        Weltadex.WeltadexPostOffice.SendMail("phrases", data.sID, 1, 0, "appear");
+                        Weltadex.WeltadexPostOffice.SendMail("phrases", data.sID, (int)Weltadex.MessageType.Command, 0, "appear");
                     }
                     break;
-                case 3:
+                case (int)BallPhase.rollBack:
                     data.instances[0].Animate((float)data.gameTime.ElapsedGameTime.TotalSeconds);
                     break;
             }

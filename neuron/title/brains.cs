@@ -35,7 +35,7 @@ namespace title
                 }
                 if (bFadedOff)
                 {
-                    Weltadex.WeltadexPostOffice.SendMail("weltadex", data.sID, 1, 1, "magic8");
+                    Weltadex.WeltadexPostOffice.SendMail("weltadex", data.sID, (int)Weltadex.MessageType.Command, (int)Weltadex.CommandFunc.PlayArea, "magic8");
                 }
             }
         }
