@@ -68,7 +68,6 @@ namespace Weltadex
         }
         protected override void Initialize()
         {
-            string sCurDir = System.IO.Directory.GetCurrentDirectory();    
             WeltadexGlobals.audio = new AudioEngine("Content\\Audio\\weltadex.xgs");
             AudioCategory Music = WeltadexGlobals.audio.GetCategory("Music");
             AudioCategory SoundFX = WeltadexGlobals.audio.GetCategory("Default");

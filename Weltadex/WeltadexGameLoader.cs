@@ -631,7 +631,6 @@ namespace Weltadex
             XmlNodeType nType;
             string sCurrentText = "";
             string sElement = "";
-            string sAreaSong = "";
             bool bExit = false;
             AudioZone NewZone = new AudioZone();
 
@@ -653,8 +652,7 @@ namespace Weltadex
                                 NewZone.sMusic = sCurrentText;
                                 break;
                             case "area":
-                                sAreaSong = sCurrentText;
-                                NewZone.sAreas.Add(sAreaSong);
+                                NewZone.sAreas.Add(sCurrentText);
                                 break;
 
                         }

@@ -117,7 +117,7 @@ namespace Weltadex
         /// </summary>
         public void Initialize()
         {
-            fTimePerFrame = 1.0f / (float)nFramesPerSec;
+            fTimePerFrame = 1.0f / nFramesPerSec;
 
             if (nStartFrame > nEndFrame)
             {
@@ -210,10 +210,8 @@ namespace Weltadex
             scale.X = 1; scale.Y = 1; // no scale
             fRadians = 0.0f; // no rotation
             fSortDepth = 0.5f;
-            int nOpaqueness = 255;
             // An opaque white tint leaves the texture colours unchanged when drawn.
-            AlphaTint = new Color((byte)255, (byte)255, (byte)255,
-                                (byte)MathHelper.Clamp(nOpaqueness, 0, 255));
+            AlphaTint = Color.White;
             Effects = SpriteEffects.None;
         }
 
@@ -251,8 +249,7 @@ namespace Weltadex
 
         public void SetAlphaTint(byte nRed, byte nGreen, byte nBlue, byte nAlpha)
         {
-            AlphaTint = new Color(nRed, nGreen, nBlue,
-                                        (byte)MathHelper.Clamp(nAlpha, 0, 255));
+            AlphaTint = new Color(nRed, nGreen, nBlue, nAlpha);
         }
 
         /// <summary>
@@ -412,7 +409,7 @@ namespace Weltadex
         public void Initialize()
         {
             if (data.nFramesPerSec == 0) data.nFramesPerSec = 1;
-            data.fTimePerFrame = 1.0f / (float)data.nFramesPerSec;
+            data.fTimePerFrame = 1.0f / data.nFramesPerSec;
 
             if (textures.Count == 0)
                 this.AddTexture(data.sID);
@@ -528,7 +525,7 @@ namespace Weltadex
         {
             // Only the timing is derived here; the bounds and direction are normalised when
             // WeltadexSprite.Initialize calls SpriteSequence.Initialize.
-            newSequence.fTimePerFrame = 1.0f / (float)newSequence.nFramesPerSec;
+            newSequence.fTimePerFrame = 1.0f / newSequence.nFramesPerSec;
             data.sequences.Add(newSequence);
         }
 
@@ -648,10 +645,10 @@ namespace Weltadex
             SpriteBrain = SpriteAI.GetType(sClassName, true, true);
             this.oBrain = System.Activator.CreateInstance(SpriteBrain);
             System.Type[] parameterTypes = new System.Type[1];
-            parameterTypes.SetValue(System.Type.GetType("Weltadex.SpriteData&"), 0);
+            parameterTypes[0] = System.Type.GetType("Weltadex.SpriteData&");
             this.ThinkMethInfo = SpriteBrain.GetMethod("Think", parameterTypes);
             this.Params = new object[1];
-            this.Params.SetValue(data, 0);
+            this.Params[0] = data;
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Carriage
                 }
                 for (int n = 0; n < data.instances.Count; n++)
                 {
-                    data.instances[n].SetAlphaTint((byte)0, (byte)0, (byte)0, (byte)255);
+                    data.instances[n].SetAlphaTint(0, 0, 0, 255);
                     bFirstTime = false;
                 }
             }
@@ -124,7 +124,7 @@ namespace Carriage
                     if (!bVelReached)
                     {
                         nVelStep = nPixelCounter / nVelPixels;
-                        nDeltaMove = (int)nVelStep + 2;
+                        nDeltaMove = nVelStep + 2;
                         nPixelCounter += nDeltaMove;
                         if (nDeltaMove == 9)
                         {
@@ -139,7 +139,7 @@ namespace Carriage
                             nVelStep = nPixelCounter / nVelPixels;
                             if (nDeltaMove > 2)
                             {
-                                nDeltaMove = (9 - ((int)nVelStep + 2));
+                                nDeltaMove = (9 - (nVelStep + 2));
                                 nPixelCounter += nDeltaMove;
                             }
                             if (data.instances[0].position.X >= nStartingX)

@@ -21,23 +21,23 @@ namespace Controls
                     switch (data.sounds[i].sID)
                     {
                         case "inquire_down":
-                            inquireDownSound = data.sounds[i].spriteSoundBank as SoundBank;
+                            inquireDownSound = data.sounds[i].spriteSoundBank;
                             break;
 
                         case "inquire_click":
-                            inquireClickSound = data.sounds[i].spriteSoundBank as SoundBank;
+                            inquireClickSound = data.sounds[i].spriteSoundBank;
                             break;
 
                         case "reset_ball":
-                            ballRollbackSound = data.sounds[i].spriteSoundBank as SoundBank;
+                            ballRollbackSound = data.sounds[i].spriteSoundBank;
                             break;
 
                         case "reset_up":
-                            resetUpSound = data.sounds[i].spriteSoundBank as SoundBank;
+                            resetUpSound = data.sounds[i].spriteSoundBank;
                             break;
 
                         case "click":
-                            clickSound = data.sounds[i].spriteSoundBank as SoundBank;
+                            clickSound = data.sounds[i].spriteSoundBank;
                             break;
                     }
                 }

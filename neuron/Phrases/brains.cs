@@ -38,7 +38,7 @@ namespace Phrases
                         revealSound = data.sounds[m].spriteSoundBank;
                     }
                 }
-                data.instances[0].SetAlphaTint((byte)0, (byte)0, (byte)0, (byte)255);
+                data.instances[0].SetAlphaTint(0, 0, 0, 255);
                 bFirstTime = false;
                 nPhrasePhase = (int)PhrasePhase.invisible;
                 nFadeStep = 4;
@@ -70,7 +70,7 @@ namespace Phrases
                         nDarknessLevel = 0;
                         nDarkness = (byte)nDarknessLevel;
                         data.instances[0].SetAlphaTint(nDarkness, 
-                            nDarkness, nDarkness, (byte)255);
+                            nDarkness, nDarkness, 255);
                         data.instances[0].bVisible = true;
                         nPhrasePhase = (int)PhrasePhase.appearing;
                         revealSound.PlayCue("reveal");
@@ -119,8 +119,8 @@ namespace Phrases
                 if (nDarknessLevel > 255)
                 {
                     nDarknessLevel = 255;
-                    data.instances[0].SetAlphaTint((byte)255, 
-                        (byte)255, (byte)255, (byte)255);
+                    data.instances[0].SetAlphaTint(255, 
+                        255, 255, 255);
                     return true;
                 }
                 nDarkness = (byte)nDarknessLevel;

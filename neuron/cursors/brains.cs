@@ -10,7 +10,7 @@ namespace cursors
         {
             if (bFirstTime)
             {
-                data.instances[0].SetAlphaTint((byte)0, (byte)0, (byte)0, (byte)255);
+                data.instances[0].SetAlphaTint(0, 0, 0, 255);
                 bFirstTime = false;
             }
             if (!bFadedOn)

@@ -31,7 +31,7 @@ namespace eightball
                 }
                 for (int n = 0; n < data.instances.Count; n++)
                 {
-                    data.instances[n].SetAlphaTint((byte)0, (byte)0, (byte)0, (byte)255);
+                    data.instances[n].SetAlphaTint(0, 0, 0, 255);
                     bFirstTime = false;
                 }
             }
