@@ -277,7 +277,7 @@ namespace Weltadex
         public static string sGameCreationDate;
         public static int nManaMajorVersion;
         public static int nManaMinorVersion;
-        public static int nPlayIndex;	//Where the gameplay stuff starts in mana file
+        public static int nPlayIndex;	//Index in PlayAreas of the area being played
         public static string sWebsite;
         public static string sSupportSite;
         public static string sHintSite;

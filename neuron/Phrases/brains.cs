@@ -49,7 +49,7 @@ namespace Phrases
             }
             if (!bFadedOn)
             {
-                if (FadeBallOn(ref data))
+                if (FadeOn(ref data))
                 {
                     bFadedOn = true;
                 }
@@ -86,7 +86,7 @@ namespace Phrases
                 {
                     case (int)PhrasePhase.appearing:
                         ScaleUp(ref data);
-                        if (FadeBallOn(ref data))
+                        if (FadeOn(ref data))
                         {
                             data.instances[0].scale.X = 1.0f;
                             data.instances[0].scale.Y = 1.0f;
@@ -109,7 +109,7 @@ namespace Phrases
             }
         }
 
-        private bool FadeBallOn(ref Weltadex.SpriteData data)
+        private bool FadeOn(ref Weltadex.SpriteData data)
         {
             data.instances[0].fTotalElapsedTime += (float)
             data.gameTime.ElapsedGameTime.TotalSeconds;

@@ -15,7 +15,7 @@ namespace cursors
             }
             if (!bFadedOn)
             {
-                FadeBallOn(ref data);
+                FadeOn(ref data);
             }
 
             if (Weltadex.WeltadexGlobals.Mickey.Y < 0)
@@ -53,7 +53,7 @@ namespace cursors
             data.instances[0].position.Y = Weltadex.WeltadexGlobals.Mickey.Y;
 
         }
-        private void FadeBallOn(ref Weltadex.SpriteData data)
+        private void FadeOn(ref Weltadex.SpriteData data)
         {
             data.instances[0].fTotalElapsedTime += (float)
             data.gameTime.ElapsedGameTime.TotalSeconds;
