@@ -62,7 +62,7 @@ namespace Weltadex
         /// <summary>
         /// Both banks are created in Load from files named after sID and are disposed in Unload.
         /// </summary>
-        public Microsoft.Xna.Framework.Audio.SoundBank spriteSoundBank;
+        public SoundBank spriteSoundBank;
         public WaveBank spriteWaveBank;
 
         public bool CheckIntegrity()
